@@ -11,7 +11,7 @@ namespace Ixvirex
     {
         protected override void OnStartup(StartupEventArgs e)
         {
-
+            IsAppAlreadyRunning();
         }
         private static void IsAppAlreadyRunning()
         {

@@ -1,0 +1,11 @@
+namespace CompressProject
+{
+	public class GZipFileInfo
+	{
+
+		public string RelativePath;
+		public long Length;
+
+	}
+
+}
