@@ -27,10 +27,12 @@ public class GZipTests : IDisposable
 	}
 
 	[Fact]
-	public void Decompress_WritesEveryFileUnderTheGameFolder()
+	public void Decompress_WritesEveryFileUnderTheGameFolder_OverwritingAnOlderOne()
 	{
 		string gameFolder = Path.Combine(folder, "Game");
 		WritePackage("2\nGRUpdater.exe\t3\nData/遊戲.txt\t2\n", new byte[] { 1, 2, 3, 4, 5 });
+		Directory.CreateDirectory(gameFolder);
+		File.WriteAllBytes(Path.Combine(gameFolder, "GRUpdater.exe"), new byte[] { 9, 9, 9, 9, 9, 9 });
 
 		GZipResult result = GZip.Decompress(folder, gameFolder, "StreamFile");
 
@@ -42,8 +44,10 @@ public class GZipTests : IDisposable
 	}
 
 	[Fact]
-	public void Decompress_SetsErrors_ForAFileThatIsNotGzipAndForATruncatedPackage()
+	public void Decompress_SetsErrors_ForAMissingPackageAFileThatIsNotGzipAndATruncatedPackage()
 	{
+		Assert.True(GZip.Decompress(folder, folder, "StreamFile").Errors);
+
 		File.WriteAllText(Path.Combine(folder, "StreamFile"), "not a gzip stream");
 		Assert.True(GZip.Decompress(folder, folder, "StreamFile").Errors);
 
