@@ -290,7 +290,22 @@ namespace Ixvirex
 			if (request != null)
 			{
 				request.Method = "GET";
-				using (var wr = request.GetResponse())
+				WebResponse response = null;
+				try
+				{
+					response = request.GetResponse();
+				}
+				catch (WebException we)
+				{
+					GunsRush_Analytics.SentGoogleAnalyticException(string.Format("Read {0} ERROR! : ", SETUP_URL) + we.Message, false);
+				}
+
+				if (response == null)
+				{
+					yield return -1;
+				}
+
+				using (var wr = response)
 				{
 					var content_reader = new StreamReader(wr.GetResponseStream());
 					var content = content_reader.ReadToEnd();
