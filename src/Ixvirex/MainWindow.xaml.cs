@@ -37,7 +37,7 @@ namespace Ixvirex
 
 
 		#region==== 私有屬性 ===========================================================================
-		private string SETUP_URL = "http://www.launcher-host.example/gunsrush/exe_url.php";
+		private string SETUP_URL = "https://www.launcher-host.example/gunsrush/exe_url.php";
 		private string DownloadFileName = "StreamFile";
 		private string ApplicationName = "GRUpdater";
 		private string FileExtend = ".exe";
@@ -118,7 +118,7 @@ namespace Ixvirex
 
 
                     WebClient client = new WebClient();
-                    grUpdater_Url = downloadDomainLists[i] + AllFilePaths[_key];
+                    grUpdater_Url = ToHttpsUrl(downloadDomainLists[i] + AllFilePaths[_key]);
                     client.DownloadFile(grUpdater_Url, DownloadFileName);
 
 
@@ -138,6 +138,17 @@ namespace Ixvirex
                 return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// 更新檔只透過 https 下載: http 網址改成 https
+        /// </summary>
+        private static string ToHttpsUrl(string _url)
+        {
+            if (_url.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+                return "https://" + _url.Substring("http://".Length);
+
+            return _url;
         }
 
         [Conditional("GRLR_LOG")]
@@ -325,7 +336,7 @@ namespace Ixvirex
 						yield return -1;
 					}
 
-					grUpdater_Url = jo[DownloadKeyName].str;
+					grUpdater_Url = ToHttpsUrl(jo[DownloadKeyName].str);
 
 					content_reader.Close();
 					wr.Close();
