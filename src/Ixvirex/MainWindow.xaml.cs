@@ -60,7 +60,7 @@ namespace Ixvirex
         /// <summary>
         /// 解析DownloadPath屬性
         /// </summary>
-        private void ParseDownloadPahtData()
+        private void ParseDownloadPathData()
         {
             if (DownloadPathInfo != null)
             {
@@ -80,10 +80,10 @@ namespace Ixvirex
 
                 if (DownloadPathInfo.HasField("path"))
                 {
-                    JSONObject DomainList = DownloadPathInfo.GetField("path");
-                    if (DomainList != null)
+                    JSONObject PathList = DownloadPathInfo.GetField("path");
+                    if (PathList != null)
                     {
-                        AllFilePaths = DomainList.ToDictionary();
+                        AllFilePaths = PathList.ToDictionary();
                     }
                 }
 
@@ -236,7 +236,7 @@ namespace Ixvirex
 		}
 
 		//===================================
-		//此routine內呼叫ExcuteApplication()
+		//此routine內呼叫ExecuteApplication()
 		//===================================
 		void StartWork()
 		{
@@ -266,7 +266,7 @@ namespace Ixvirex
 					//GRUpdater.exe存在的話,檢查裡面的版本
 					if (GRUpdater_Version.CheckVersion())
 					{
-						this.Dispatcher.Invoke(new Action(this.ExcuteApplication));
+						this.Dispatcher.Invoke(new Action(this.ExecuteApplication));
 						yield break;
 					}
 				}
@@ -323,7 +323,7 @@ namespace Ixvirex
 					Console.WriteLine(content);
 
                     JSONObject jo = DownloadPathInfo = new JSONObject(content);
-                    ParseDownloadPahtData();
+                    ParseDownloadPathData();
 					DownloadKeyName = "update";
 					DownloadKeyName = "update_NETFramework45";
 
@@ -392,7 +392,7 @@ namespace Ixvirex
 
 			if (File.Exists(FullGRUpdaterEXEPath) && GRUpdater_Version.CheckVersion())
 			{
-				this.Dispatcher.Invoke(new Action(this.ExcuteApplication));
+				this.Dispatcher.Invoke(new Action(this.ExecuteApplication));
 			}
 			else
 			{
@@ -435,7 +435,7 @@ namespace Ixvirex
         }
 
 		
-		void ExcuteApplication()
+		void ExecuteApplication()
 		{
 			GunsRush_Analytics.SentGoogleAnalyticScreen("Launcher流程6");
 			try
