@@ -1,8 +1,7 @@
 // Replacement for the JSONObject class of the JSON library that the launcher was written against, with
-// only the members MainWindow calls; Newtonsoft.Json does the parsing and the writing.
+// only the members MainWindow calls; Newtonsoft.Json does the parsing.
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public class JSONObject
@@ -57,10 +56,5 @@ public class JSONObject
 	public Dictionary<string, string> ToDictionary()
 	{
 		return token.Children<JProperty>().ToDictionary(field => field.Name, field => field.Value.ToString());
-	}
-
-	public override string ToString()
-	{
-		return token.ToString(Formatting.None);
 	}
 }

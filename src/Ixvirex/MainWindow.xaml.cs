@@ -72,8 +72,7 @@ namespace Ixvirex
                         downloadDomainLists = new string[DomainList.Count];
                         for (int i = 0; i < DomainList.Count; i++)
                         {
-                            JSONObject item = new JSONObject(DomainList.list[i].ToString());
-                            downloadDomainLists[i] = item.str;
+                            downloadDomainLists[i] = DomainList.list[i].str;
                         }
                     }
                 }
@@ -446,7 +445,7 @@ namespace Ixvirex
 				
 				for (int i = 0; i < args.Length; i++)
 				{
-					strCMDArgs += args[i].ToString() + " ";
+					strCMDArgs += args[i] + " ";
 				}
 
                 strCMDArgs += "RunMD5Check";
