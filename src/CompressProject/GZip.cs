@@ -13,17 +13,17 @@ namespace CompressProject
 	{
 
 		/// <summary>
-		/// Unpacks the gzip package lpSourceFolder\zipFileName into lpDestFolder. Unpacked, a package is a
+		/// Unpacks the gzip package sourceFolder\zipFileName into destFolder. Unpacked, a package is a
 		/// header of UTF-8 lines ending with '\n' (the file count, then "relative/path\tlength" for each file)
 		/// followed by the bytes of every file in the header's order. Never throws: a failure sets Errors.
 		/// </summary>
-		public static GZipResult Decompress(string lpSourceFolder, string lpDestFolder, string zipFileName)
+		public static GZipResult Decompress(string sourceFolder, string destFolder, string zipFileName)
 		{
 			GZipResult result = new GZipResult();
 
 			try
 			{
-				result.ZipFile = Path.Combine(lpSourceFolder, zipFileName);
+				result.ZipFile = Path.Combine(sourceFolder, zipFileName);
 				result.ZipFileSize = new FileInfo(result.ZipFile).Length;
 				result.TempFile = Path.GetTempFileName();
 
@@ -53,7 +53,7 @@ namespace CompressProject
 
 					foreach (GZipFileInfo file in result.Files)
 					{
-						string destFile = Path.Combine(lpDestFolder, file.RelativePath);
+						string destFile = Path.Combine(destFolder, file.RelativePath);
 						Directory.CreateDirectory(Path.GetDirectoryName(destFile));
 
 						using (FileStream destStream = File.Create(destFile))
